@@ -17,6 +17,7 @@ namespace TALDAREN
         { 
             con = new SqlConnection();
             con.ConnectionString = "Server=.;Database=test;user id=sa ;password=<password>";
+            connectionString = con.ConnectionString;
             con.Open();
         }
 
@@ -24,6 +25,7 @@ namespace TALDAREN
         {
             con = new SqlConnection();
             con.ConnectionString = newConnectionString;
+            connectionString = con.ConnectionString;
             con.Open();
         }
         public string ConnectionString

@@ -32,8 +32,12 @@ namespace TALDAREN
         public void Constructors_ConnectOrThrow()
         {
             const string strConn = "Server=localhost,1433;Database=test;user id=sa;password=secret";
-            Assert.Equal(3, new ConnDbForAcccess().ReturnSqlRowCount(m_strSQL));
-            Assert.Equal(3, new ConnDbForAcccess(strConn).ReturnSqlRowCount(m_strSQL));
+            ConnDbForAcccess dbDefault = new ConnDbForAcccess();
+            ConnDbForAcccess dbGiven = new ConnDbForAcccess(strConn);
+            Assert.Equal("Server=.;Database=test;user id=sa ;password=<password>", dbDefault.ConnectionString);
+            Assert.Equal(strConn, dbGiven.ConnectionString);
+            Assert.Equal(3, dbDefault.ReturnSqlRowCount(m_strSQL));
+            Assert.Equal(3, dbGiven.ReturnSqlRowCount(m_strSQL));
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
