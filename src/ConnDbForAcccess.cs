@@ -57,6 +57,8 @@ namespace TALDAREN
                         if (n == sdr.FieldCount - 1)
                         {
                             DateTime dt = (DateTime)sdr[n];
+                            sdr.Close();
+                            return dt;
                         }
                     }
                 }

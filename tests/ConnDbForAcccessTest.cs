@@ -61,6 +61,15 @@ namespace TALDAREN
         }
 
         [Fact]
+        public void GetDataTime_GivesStampOfRowAtIndex()
+        {
+            ConnDbForAcccess db = new ConnDbForAcccess();
+            Assert.Equal(new DateTime(2026, 12, 1, 8, 0, 0), db.GetDataTime(m_strSQL, 0));
+            Assert.Equal(new DateTime(2026, 12, 1, 9, 30, 0), db.GetDataTime(m_strSQL, 1));
+            Assert.Equal(DateTime.MinValue, db.GetDataTime(m_strSQL, 3));
+        }
+
+        [Fact]
         public void ReturnSqlCounts_CountOrZeroOnFailure()
         {
             ConnDbForAcccess db = new ConnDbForAcccess();
