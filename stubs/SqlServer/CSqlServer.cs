@@ -120,7 +120,7 @@ namespace TALDAREN.Stubs
                 w.Write((byte)0xAA);
                 w.Write((ushort)(arMsg.Length + 14));
                 w.Write(50000);
-                w.Write((short)0x1001);
+                w.Write((short)0x1001); // state 1, class 16
                 w.Write((ushort)ex.Message.Length);
                 w.Write(arMsg);
                 w.Write((short)0);
