@@ -98,6 +98,7 @@ namespace TALDAREN.Stubs
 
         private static void RunBatch(BinaryWriter w, SqliteConnection db, string strSQL)
         {
+            long nWhole = 0;
             try
             {
                 SqliteCommand cmd = db.CreateCommand();
@@ -109,6 +110,7 @@ namespace TALDAREN.Stubs
                         if (sdr.FieldCount > 0)
                         {
                             WriteResult(w, sdr);
+                            nWhole = w.BaseStream.Length;
                         }
                     } while (sdr.NextResult());
                     WriteDone(w, 0x10, 0, Math.Max(0, sdr.RecordsAffected));
@@ -116,6 +118,8 @@ namespace TALDAREN.Stubs
             }
             catch (Exception ex)
             {
+                // Drops what a failing result had written, so the ERROR follows whole results only.
+                w.BaseStream.SetLength(nWhole);
                 byte[] arMsg = Encoding.Unicode.GetBytes(ex.Message);
                 w.Write((byte)0xAA);
                 w.Write((ushort)(arMsg.Length + 14));
