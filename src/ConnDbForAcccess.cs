@@ -46,7 +46,7 @@ namespace TALDAREN
             cmd.Connection = con;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = strSQL;
-            SqlDataReader sdr = cmd.ExecuteReader();
+            using SqlDataReader sdr = cmd.ExecuteReader();
             int nRead = 0;
             while (sdr.Read())
             {
@@ -81,7 +81,7 @@ namespace TALDAREN
             cmd.Connection = con;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = strSQL;
-            SqlDataReader sdr = cmd.ExecuteReader();
+            using SqlDataReader sdr = cmd.ExecuteReader();
             int nRead = 0;
             bool bRet = false;
             while (sdr.Read())
@@ -132,7 +132,7 @@ namespace TALDAREN
                 cmd1.Connection = con;
                 cmd1.CommandType = System.Data.CommandType.Text;
                 cmd1.CommandText = strSQL;
-                SqlDataReader sdr = cmd1.ExecuteReader();
+                using SqlDataReader sdr = cmd1.ExecuteReader();
                 while (sdr.Read())
                 {
                     nHistoryCount++;
@@ -162,7 +162,7 @@ namespace TALDAREN
                 cmd1.Connection = con;
                 cmd1.CommandType = System.Data.CommandType.Text;
                 cmd1.CommandText = strSQL;
-                SqlDataReader sdr = cmd1.ExecuteReader();
+                using SqlDataReader sdr = cmd1.ExecuteReader();
                 while (sdr.Read())
                 {
                     nHistoryCount = sdr.FieldCount;

@@ -67,6 +67,8 @@ namespace TALDAREN
             Assert.Equal(new DateTime(2026, 12, 1, 8, 0, 0), db.GetDataTime(m_strSQL, 0));
             Assert.Equal(new DateTime(2026, 12, 1, 9, 30, 0), db.GetDataTime(m_strSQL, 1));
             Assert.Equal(DateTime.MinValue, db.GetDataTime(m_strSQL, 3));
+            Assert.Throws<InvalidCastException>(() => db.GetDataTime("SELECT device, note FROM reading", 0));
+            Assert.Equal(3, db.ReturnSqlRowCount(m_strSQL));
         }
 
         [Fact]
