@@ -180,12 +180,9 @@ namespace TALDAREN
 
         public bool Open()
         {
-            // The ConnectionState values are Closed = 0 and Open = 1.
-            short wState = (short)con.State;
-            if (wState == 0)
+            if (con.State == System.Data.ConnectionState.Closed)
             {
                 con.Open();
-                wState = 1;
             }
             // Returns true whether or not the connection was closed beforehand.
             return true;
@@ -193,8 +190,7 @@ namespace TALDAREN
 
         public void Close()
         {
-            short wState = (short)con.State;
-            if (wState == 1)
+            if (con.State == System.Data.ConnectionState.Open)
             {
                 con.Close();
             }
