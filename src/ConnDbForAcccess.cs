@@ -124,7 +124,7 @@ namespace TALDAREN
         /// </summary>
         public int ReturnSqlRowCount(string strSQL)
         {
-            int nHistoryCount=0;
+            int nRowCount=0;
             try
             {
 
@@ -135,15 +135,15 @@ namespace TALDAREN
                 using SqlDataReader sdr = cmd1.ExecuteReader();
                 while (sdr.Read())
                 {
-                    nHistoryCount++;
+                    nRowCount++;
                 }
                 sdr.Close();
             }
             catch
             {
-                nHistoryCount = 0;
+                nRowCount = 0;
             }
-            return nHistoryCount;
+            return nRowCount;
 
         } 
 
@@ -154,7 +154,7 @@ namespace TALDAREN
         /// </summary>
         public int ReturnSqlColCount(string strSQL)
         {
-            int nHistoryCount=0;
+            int nColCount=0;
             try
             {
 
@@ -165,15 +165,15 @@ namespace TALDAREN
                 using SqlDataReader sdr = cmd1.ExecuteReader();
                 while (sdr.Read())
                 {
-                    nHistoryCount = sdr.FieldCount;
+                    nColCount = sdr.FieldCount;
                 }
                 sdr.Close();
             }
             catch
             {
-                nHistoryCount = 0;
+                nColCount = 0;
             }
-            return nHistoryCount;
+            return nColCount;
 
         } 
 
